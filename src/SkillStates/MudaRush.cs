@@ -1,0 +1,23 @@
+using EntityStates;
+using JJBAMod.Modules;
+using JJBAMod.Modules.Stands;
+using RoR2;
+
+namespace JJBAMod.Survivors.Dio.SkillStates
+{
+    // Dio's rush: the shared stand rush with Dio's numbers and sounds.
+    public class MudaRush : StandRush
+    {
+        /// <summary>
+        /// Values handed to the shared StandRush; StandCost is spent from the stand meter.
+        /// </summary>
+        protected override int Hits => 12;
+        protected override float HitDamageCoefficient => 0.7f;
+        protected override float FinisherDamageCoefficient => 5f;
+        protected override float StandCost => 30f;
+        protected override string StartSound => "Play_Dio_Rush";
+        protected override string FinishSound => "Play_Dio_RushFinish";
+        protected override string[] SwingSounds => DioSounds.standPunchSwings;
+        protected override NetworkSoundEventDef[] HitSounds => DioAssets.standPunchHitSoundEvents;
+    }
+}
