@@ -10,6 +10,7 @@ using System.Reflection.PortableExecutable;
 using BepInEx;
 using BepInEx.Bootstrap;
 using EntityStates;
+using JJBAMod.Modules;
 using JJBAMod.Modules.Stands;
 using JJBAMod.Survivors.Dio.Components;
 using R2API;
@@ -119,7 +120,9 @@ namespace ExampleHost
             }
             Player = Spawn(survivor.bodyPrefab, "Dio", 0f, 0f, TeamIndex.Player);
             Player.isPlayerControlled = true;
-            Print($"stage: {Language.GetString(Player.baseNameToken)} spawned");
+            Print($"stage: {RoR2.Language.GetString(Player.baseNameToken)} spawned");
+            // The body leaves its spawn state before the first command.
+            Wait(0.1f);
         }
 
         private CharacterBody Spawn(GameObject prefab, string name, float x, float z, TeamIndex team)
@@ -183,9 +186,9 @@ namespace ExampleHost
             "secondary" => Player.skillLocator.secondary,
             "utility" => Player.skillLocator.utility,
             "special" => Player.skillLocator.special,
-            "standspecial" => ExtraSkills.Slots(Player.gameObject).standSpecial,
-            "ultimate" => ExtraSkills.Slots(Player.gameObject).skill,
-            "heat" => ExtraSkills.Slots(Player.gameObject).heatAttack,
+            "standspecial" => Player.GetComponent<ExtraSkillSlots>().standSpecial,
+            "ultimate" => Player.GetComponent<ExtraSkillSlots>().skill,
+            "heat" => Player.GetComponent<ExtraSkillSlots>().heatAttack,
             _ => null,
         };
 
@@ -213,7 +216,8 @@ namespace ExampleHost
                 case "special": Tick(() => bank.skill4.PushState(true)); break;
                 default:
                     // The extra slots answer the keys the core binds in its config.
-                    Input.PressKey(ExtraSkills.Key(slot));
+                    string key = slot == "standspecial" ? "Stand Special" : slot == "ultimate" ? "Ultimate" : "Heat Attack";
+                    Input.PressKey(Chainloader.PluginInfos["com.teltelix.JJBACore"].Instance.Config.Bind("Keys", key, KeyCode.None, "").Value);
                     Tick(null);
                     break;
             }
@@ -267,7 +271,7 @@ namespace ExampleHost
                 string machines = string.Join(" ", body.GetComponents<EntityStateMachine>().Select(m => $"{m.customName}={m.state?.GetType().Name}"));
                 Print($"status: {body.name} at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}) health {body.healthComponent.health:0.##}/{body.maxHealth:0.##} {machines}");
                 StandUser stand = body.GetComponent<StandUser>();
-                if (stand) Print($"status: {body.name} stand meter {stand.Gauge:0.##}/{stand.MaxGauge:0.##}{(stand.IsManifested ? " out" : "")}{(stand.IsBroken ? " broken" : "")}");
+                if (stand) Print($"status: {body.name} stand meter {stand.gauge:0.##}/{stand.MaxGauge:0.##}{(stand.IsManifested ? " out" : "")}{(stand.Broken ? " broken" : "")}");
             }
             Print($"status: time {(TimeStop.Active ? "stopped" : "moving")}");
         }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using EntityStates;
+using RoR2;
 
 namespace JJBAMod.Survivors.Dio.SkillStates
 {
