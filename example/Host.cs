@@ -26,7 +26,7 @@ namespace ExampleHost
         private readonly TextWriter output;
         private Vector3? aimPoint;
         private CharacterBody aimTarget;
-        private bool timeStopped;
+        private bool timeStopped, contentLoaded;
 
         public CharacterBody Player { get; private set; }
 
@@ -86,7 +86,9 @@ namespace ExampleHost
                     }
                 Chainloader.PluginInfos[guid] = plugin.info;
                 Print($"loader: {plugin.info.Metadata.Name} {plugin.info.Metadata.Version}");
-                plugin.info.Instance = (BaseUnityPlugin)new GameObject(plugin.info.Metadata.Name).AddComponent(plugin.type);
+                var manager = new GameObject(plugin.info.Metadata.Name);
+                UnityEngine.Object.DontDestroyOnLoad(manager);
+                plugin.info.Instance = (BaseUnityPlugin)manager.AddComponent(plugin.type);
                 loaded.Add(plugin.info);
                 return true;
             }
@@ -107,11 +109,16 @@ namespace ExampleHost
         }
 
         /// <summary>
-        /// Fills the game's lists from the content pack providers and puts the player's survivor on the flat stage.
+        /// Fills the game's lists from the content pack providers once, then clears the stage and puts the player's
+        /// survivor on it.
         /// </summary>
         public void StartStage()
         {
-            ContentManager.LoadContentPacks();
+            if (!contentLoaded) ContentManager.LoadContentPacks();
+            contentLoaded = true;
+            Engine.Clear();
+            aimPoint = null;
+            aimTarget = null;
             SurvivorDef survivor = SurvivorCatalog.allSurvivorDefs.FirstOrDefault();
             if (!survivor)
             {

@@ -90,7 +90,7 @@ namespace UnityEngine
         {
             if (obj) Engine.DestroyNow(obj);
         }
-        public static void DontDestroyOnLoad(Object target) { }
+        public static void DontDestroyOnLoad(Object target) => ((target as Component)?.gameObject ?? (GameObject)target).transform.root.gameObject.kept = true;
     }
 
     // Instantiate's deep copy: the hierarchy, every component field, references inside the copied hierarchy remapped.
@@ -183,7 +183,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool isAsset;
+        internal bool isAsset, kept;
         internal bool activeSelfField = true;
 
         public GameObject() : this("New Game Object") { }

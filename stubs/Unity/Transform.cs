@@ -135,10 +135,10 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        // Destroys every scene root (active or not) at once.
+        // Destroys every scene root (active or not) at once, but those kept by DontDestroyOnLoad.
         public static void Clear()
         {
-            foreach (GameObject g in gameObjects.Where(g => g.transform.parent is null && !g.isAsset).ToList()) DestroyNow(g);
+            foreach (GameObject g in gameObjects.Where(g => g.transform.parent is null && !g.isAsset && !g.kept).ToList()) DestroyNow(g);
             delayed.Clear();
             endOfFrame.Clear();
         }
