@@ -1,4 +1,4 @@
-// Stand-in for the game's CharacterMotor: velocity, walking toward moveDirection, gravity, landing on the flat ground (y = 0) and fall damage.
+// Stand-in for the game's CharacterMotor: velocity, walking toward moveDirection, gravity, landing on the flat ground (y = 0), snapping to it and fall damage.
 using System;
 using KinematicCharacterController;
 using UnityEngine;
@@ -11,6 +11,9 @@ namespace RoR2
         public const float airAcceleration = 30f;
         public const float safeFallSpeed = 38f;
         private const float groundTolerance = 0.001f;
+        // A body that was on the ground is snapped back down to it from up to this height, as the kinematic motor's
+        // ground probing does (say after a teleport to a spot just above the floor).
+        private const float groundSnapDistance = 0.5f;
 
         public Vector3 velocity;
         public Vector3 moveDirection;
@@ -47,10 +50,10 @@ namespace RoR2
 
             float foot = body ? body.footPosition.y : transform.position.y;
             bool wasGrounded = isGrounded;
-            isGrounded = foot <= groundTolerance && velocity.y <= 0f && Motor.ungroundTime <= 0f;
+            isGrounded = (foot <= groundTolerance || wasGrounded && foot <= groundSnapDistance) && velocity.y <= 0f && Motor.ungroundTime <= 0f;
             if (!isGrounded) return;
 
-            if (foot < 0f) transform.position += new Vector3(0f, -foot, 0f);
+            if (foot < 0f || foot > groundTolerance) transform.position += new Vector3(0f, -foot, 0f);
             float landingSpeed = -velocity.y;
             velocity.y = 0f;
             if (wasGrounded || landingSpeed <= safeFallSpeed || !body || (body.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0) return;
