@@ -44,6 +44,13 @@ namespace JJBAMod.Survivors.Dio.Components
             // once per run.
             if (Running)
             {
+                // A longer stop catches everything again, so bodies held for the shorter one are
+                // held for the new length.
+                if (duration > remaining && NetworkServer.active)
+                {
+                    caught.Clear();
+                    FreezeEverything(duration);
+                }
                 remaining = Mathf.Max(remaining, duration);
                 return;
             }
