@@ -12,13 +12,6 @@ namespace JJBADio.Tests
 {
     public class SecondaryTests : HostTest
     {
-        public SecondaryTests()
-        {
-            // A 1% crit would double a figure now and then.
-            Dio.baseCrit = 0f;
-            Dio.RecalculateStats();
-        }
-
         private static List<Vector3> Knives() => InstanceTracker.GetInstancesList<ProjectileController>().Select(k => k.transform.position).ToList();
 
         private static int Throws(string[] lines) => lines.Count(l => l == "sound: Play_Dio_KnifeThrow");

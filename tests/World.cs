@@ -25,6 +25,10 @@ namespace JJBADio.Tests
         protected HostTest()
         {
             host.StartStage();
+            // Dio's 1% crit would double a figure now and then; other rolls repeat from run to run.
+            UnityEngine.Random.InitState(0);
+            Dio.baseCrit = 0f;
+            Dio.RecalculateStats();
             output.GetStringBuilder().Clear();
         }
 
