@@ -1,4 +1,8 @@
-// Stand-in for UnityEngine.AssetBundle (a plain-text bundle format, see the contract) and the asset types it holds.
+// Stand-in for UnityEngine.AssetBundle and the asset types it holds. A bundle is a UTF-8 text file of sections, each
+// opened by `=== <GameObject|Texture2D|Sprite|TextAsset> <name>`. A TextAsset's text is the lines up to the next
+// section; textures and sprites are blank. A GameObject is one line an object, two spaces of indent a level:
+// `<name> [+ComponentType ...] [pos=x,y,z] [rot=x,y,z] [scale=x,y,z]` (local; rot in euler degrees); `+ChildLocator`
+// registers every descendant by its name; a line starting with # in a GameObject is a comment.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
