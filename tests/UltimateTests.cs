@@ -79,6 +79,9 @@ namespace JJBADio.Tests
                 Assert.Equal(new[] { 192f }, Damage(lines, "b"));
                 Assert.Empty(Damage(lines, "c"));
                 Assert.Empty(Damage(lines, "Dio"));
+                Assert.Contains("state: a Body FrozenState", lines);
+                Assert.Contains("state: b Body FrozenState", lines);
+                Assert.DoesNotContain("state: c Body FrozenState", lines);
                 Assert.All(hits, h => Assert.Equal(DamageType.Freeze2s, h.damageInfo.damageType.damageType & DamageType.Freeze2s));
 
                 Assert.DoesNotContain("time stop: end", Run("wait 2.2"));

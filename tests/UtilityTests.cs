@@ -78,19 +78,21 @@ namespace JJBADio.Tests
             CharacterBody a = host.Find("a");
             Vector3 line = new Vector3(2f, 0f, 20f).normalized;
             Near(a.footPosition + line * (2f + a.bestFitRadius), Dio.footPosition);
-            Near(line, Dio.characterDirection.forward);
+            Near(-line, Dio.characterDirection.forward);
             Assert.Equal((0, 0), Counters());
 
             Assert.DoesNotContain(Run("wait 0.1"), l => l.StartsWith("damage: "));
+            float before = Vector3.Distance(a.footPosition, Dio.footPosition);
             string[] kick = Run("wait 0.1");
             Assert.Equal(new[] { 60f }, Damage(kick, "a"));
             Assert.Empty(Damage(kick, "b"));
             Assert.Equal(new[] { DamageType.Freeze2s }, dealt);
+            Assert.Contains("state: a Body FrozenState", kick);
 
             Assert.DoesNotContain("time stop: end", Run("wait 0.2"));
             string[] end = Run("wait 0.1", "status");
             Assert.Contains("time stop: end", end);
-            Assert.Contains("state: a Body Idle", end);
+            Assert.True(Vector3.Distance(a.footPosition, Dio.footPosition) > before + 2f);
             Assert.Contains("status: Dio stand meter 115/130 out", end);
         }
 

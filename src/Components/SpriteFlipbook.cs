@@ -26,6 +26,7 @@ namespace JJBAMod.Survivors.Dio.Components
         private float clock;
         private MeshRenderer meshRenderer;
         private Material material;
+        private static Mesh quad;
 
         private int FrameCount => Mathf.Max(1, columns * rows);
 
@@ -34,6 +35,7 @@ namespace JJBAMod.Survivors.Dio.Components
             if (randomStart) clock = Random.Range(0, FrameCount) / Mathf.Max(framesPerSecond, 0.01f);
             meshRenderer = GetComponent<MeshRenderer>();
             if (!meshRenderer) meshRenderer = gameObject.AddComponent<MeshRenderer>();
+            if (!GetComponent<MeshFilter>()) gameObject.AddComponent<MeshFilter>().sharedMesh = Quad();
             material = FX.SpriteMaterial ? new Material(FX.SpriteMaterial) : new Material(Shader.Find("Sprites/Default"));
             material.mainTexture = texture;
             meshRenderer.sharedMaterial = material;
@@ -55,6 +57,22 @@ namespace JJBAMod.Survivors.Dio.Components
             transform.localScale = Vector3.one * size;
             if (!material) return;
             material.color = color;
+            // UVs start at the bottom left, so row 0 is the top strip of the texture.
+            material.mainTextureScale = new Vector2(1f / columns, 1f / rows);
+            material.mainTextureOffset = new Vector2(frame % columns / (float)columns, 1f - (frame / columns + 1) / (float)rows);
+        }
+
+        // One unit quad, centred and facing -z, shared by every flipbook.
+        private static Mesh Quad()
+        {
+            if (!quad)
+                quad = new Mesh
+                {
+                    vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) },
+                    uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) },
+                    triangles = new[] { 0, 2, 1, 2, 3, 1 }
+                };
+            return quad;
         }
 
         private void OnDestroy()

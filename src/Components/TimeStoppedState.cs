@@ -64,7 +64,8 @@ namespace JJBAMod.Survivors.Dio.Components
             base.OnExit();
         }
 
-        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
+        // A freeze takes over from the hold, as it would from a frozen body; stuns and pain do not.
+        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Frozen;
 
         public override void OnSerialize(NetworkWriter writer)
         {

@@ -189,7 +189,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             flat.Normalize();
 
-            facing = flat;
+            // The spot is past the target, so facing it is back along flat.
+            facing = -flat;
 
             // Pull in when the spot behind is a wall.
             float distance = (targetBody ? targetBody.bestFitRadius : 1f) + behindGap;

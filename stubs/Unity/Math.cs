@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's math types (Vector3, Quaternion, Color, Mathf, Ray, Random, Time): Unity's conventions, left-handed, degrees.
+// Stand-in for UnityEngine's math types (Vector2, Vector3, Quaternion, Color, Mathf, Ray, Random, Time): Unity's conventions, left-handed, degrees.
 using System;
 using System.Globalization;
 
@@ -126,6 +126,13 @@ namespace UnityEngine
             wb *= sign;
             return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).normalized;
         }
+    }
+
+    public struct Vector2
+    {
+        public float x, y;
+
+        public Vector2(float x, float y) { this.x = x; this.y = y; }
     }
 
     public struct Color

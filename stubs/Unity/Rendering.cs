@@ -31,6 +31,8 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get => props.TryGetValue("_Color", out object c) ? (Color)c : Color.white; set => SetColor("_Color", value); }
         public Texture mainTexture { get => props.TryGetValue("_MainTex", out object t) ? (Texture)t : null; set => SetTexture("_MainTex", value); }
+        public Vector2 mainTextureScale { get; set; } = new Vector2(1f, 1f);
+        public Vector2 mainTextureOffset { get; set; }
         public bool HasProperty(string name) => name == "_Color" || name == "_MainTex" || props.ContainsKey(name);
         public void SetColor(string name, Color value) => props[name] = value;
         public void SetFloat(string name, float value) => props[name] = value;
@@ -44,7 +46,12 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => props[name] = value;
     }
 
-    public sealed class Mesh : Object { }
+    public sealed class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; }
+        public Vector2[] uv { get; set; }
+        public int[] triangles { get; set; }
+    }
 
     public sealed class MeshFilter : Component
     {
