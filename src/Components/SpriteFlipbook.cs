@@ -38,6 +38,7 @@ namespace JJBAMod.Survivors.Dio.Components
             if (!GetComponent<MeshFilter>()) gameObject.AddComponent<MeshFilter>().sharedMesh = Quad();
             material = FX.SpriteMaterial ? new Material(FX.SpriteMaterial) : new Material(Shader.Find("Sprites/Default"));
             material.mainTexture = texture;
+            material.mainTextureScale = new Vector2(1f / columns, 1f / rows);
             meshRenderer.sharedMaterial = material;
             meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             meshRenderer.receiveShadows = false;
@@ -58,7 +59,6 @@ namespace JJBAMod.Survivors.Dio.Components
             if (!material) return;
             material.color = color;
             // UVs start at the bottom left, so row 0 is the top strip of the texture.
-            material.mainTextureScale = new Vector2(1f / columns, 1f / rows);
             material.mainTextureOffset = new Vector2(frame % columns / (float)columns, 1f - (frame / columns + 1) / (float)rows);
         }
 
