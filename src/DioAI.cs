@@ -18,49 +18,13 @@ namespace JJBAMod.Survivors.Dio {
             // quickly without snapping instantly.
             component.aimVectorDampTime = 0.1f;
             component.aimVectorMaxSpeed = 360f;
-            AISkillDriver aISkillDriver = gameObject.AddComponent<AISkillDriver>();
-            aISkillDriver.customName = "Use Primary Swing";
-            aISkillDriver.skillSlot = SkillSlot.Primary;
-            aISkillDriver.requiredSkill = null;
-            // The primary driver ignores cooldown readiness, so any enemy within 8 units keeps it
-            // selected and the button held.
-            aISkillDriver.requireSkillReady = false;
-            aISkillDriver.requireEquipmentReady = false;
-            // Infinite health bounds mean health fractions never exclude this driver.
-            aISkillDriver.minUserHealthFraction = float.NegativeInfinity;
-            aISkillDriver.maxUserHealthFraction = float.PositiveInfinity;
-            aISkillDriver.minTargetHealthFraction = float.NegativeInfinity;
-            aISkillDriver.maxTargetHealthFraction = float.PositiveInfinity;
-            aISkillDriver.minDistance = 0f;
-            aISkillDriver.maxDistance = 8f;
-            aISkillDriver.selectionRequiresTargetLoS = false;
-            aISkillDriver.selectionRequiresOnGround = false;
-            aISkillDriver.selectionRequiresAimTarget = false;
-            // -1 removes the limit on how many times the driver may be picked.
-            aISkillDriver.maxTimesSelected = -1;
-            aISkillDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            aISkillDriver.activationRequiresTargetLoS = false;
-            aISkillDriver.activationRequiresAimTargetLoS = false;
-            aISkillDriver.activationRequiresAimConfirmation = false;
-            aISkillDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
-            aISkillDriver.moveInputScale = 1f;
-            aISkillDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
-            aISkillDriver.ignoreNodeGraph = false;
-            aISkillDriver.shouldSprint = false;
-            aISkillDriver.shouldFireEquipment = false;
-            aISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
-            // -1 keeps the default update interval instead of forcing a custom one.
-            aISkillDriver.driverUpdateTimerOverride = -1f;
-            aISkillDriver.resetCurrentEnemyOnNextDriverSelection = false;
-            aISkillDriver.noRepeat = false;
-            aISkillDriver.nextHighPriorityOverride = null;
-            // Only the fields that differ are set here; everything else keeps its component
-            // default.
+            // Unlike the primary driver below, only the fields that differ are set here; everything
+            // else keeps its component default.
             AISkillDriver aISkillDriver2 = gameObject.AddComponent<AISkillDriver>();
             aISkillDriver2.customName = "Use Secondary First Bomb";
             aISkillDriver2.skillSlot = SkillSlot.Secondary;
-            // Needs the skill ready, otherwise the primary driver above would already have taken
-            // the same 0 to 8 range.
+            // Needs the skill ready, otherwise it would take the same 0 to 8 range from the
+            // primary driver below for good.
             aISkillDriver2.requireSkillReady = true;
             aISkillDriver2.minDistance = 0f;
             aISkillDriver2.maxDistance = 8f;
@@ -104,8 +68,8 @@ namespace JJBAMod.Survivors.Dio {
             aISkillDriver4.customName = "Use Special Sheer Heart Attack";
             aISkillDriver4.skillSlot = SkillSlot.Special;
             aISkillDriver4.requireSkillReady = true;
-            // Shares the 0 to 8 band with the first two drivers, so up close it only runs when
-            // neither of those is picked first.
+            // Shares the 0 to 8 band with the secondary and primary drivers, so up close it runs
+            // when the secondary is not ready, ahead of the primary.
             aISkillDriver4.minDistance = 0f;
             aISkillDriver4.maxDistance = 20f;
             aISkillDriver4.selectionRequiresTargetLoS = false;
@@ -120,6 +84,42 @@ namespace JJBAMod.Survivors.Dio {
             aISkillDriver4.moveInputScale = 1f;
             aISkillDriver4.aimType = AISkillDriver.AimType.AtMoveTarget;
             aISkillDriver4.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            AISkillDriver aISkillDriver = gameObject.AddComponent<AISkillDriver>();
+            aISkillDriver.customName = "Use Primary Swing";
+            aISkillDriver.skillSlot = SkillSlot.Primary;
+            aISkillDriver.requiredSkill = null;
+            // The primary driver ignores cooldown readiness, so any enemy within 8 units that the
+            // skill drivers above leave keeps it selected and the button held.
+            aISkillDriver.requireSkillReady = false;
+            aISkillDriver.requireEquipmentReady = false;
+            // Infinite health bounds mean health fractions never exclude this driver.
+            aISkillDriver.minUserHealthFraction = float.NegativeInfinity;
+            aISkillDriver.maxUserHealthFraction = float.PositiveInfinity;
+            aISkillDriver.minTargetHealthFraction = float.NegativeInfinity;
+            aISkillDriver.maxTargetHealthFraction = float.PositiveInfinity;
+            aISkillDriver.minDistance = 0f;
+            aISkillDriver.maxDistance = 8f;
+            aISkillDriver.selectionRequiresTargetLoS = false;
+            aISkillDriver.selectionRequiresOnGround = false;
+            aISkillDriver.selectionRequiresAimTarget = false;
+            // -1 removes the limit on how many times the driver may be picked.
+            aISkillDriver.maxTimesSelected = -1;
+            aISkillDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            aISkillDriver.activationRequiresTargetLoS = false;
+            aISkillDriver.activationRequiresAimTargetLoS = false;
+            aISkillDriver.activationRequiresAimConfirmation = false;
+            aISkillDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
+            aISkillDriver.moveInputScale = 1f;
+            aISkillDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
+            aISkillDriver.ignoreNodeGraph = false;
+            aISkillDriver.shouldSprint = false;
+            aISkillDriver.shouldFireEquipment = false;
+            aISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            // -1 keeps the default update interval instead of forcing a custom one.
+            aISkillDriver.driverUpdateTimerOverride = -1f;
+            aISkillDriver.resetCurrentEnemyOnNextDriverSelection = false;
+            aISkillDriver.noRepeat = false;
+            aISkillDriver.nextHighPriorityOverride = null;
             // Fallback with no skill and unbounded range. It must stay last or it would block
             // every skill driver below it.
             AISkillDriver aISkillDriver5 = gameObject.AddComponent<AISkillDriver>();

@@ -72,6 +72,7 @@ namespace JJBADio.Tests
                 float age = (t - start + 1) / 60f;
                 Assert.True((start > 0 && age < 0.15f) == model.invisibilityCount > 0, "hidden " + t);
                 if (age >= 0.15f) Near(new Vector3(0f, 0f, 9.5f), new Vector3(Dio.footPosition.x, 0f, Dio.footPosition.z));
+                if (age >= 0.15f) Near(-Vector3.forward, Dio.characterDirection.forward);
                 bool armour = Dio.HasBuff(RoR2Content.Buffs.ArmorBoost);
                 if (start == 0 || age > 1.62f) Assert.False(armour); else if (age < 1.6f) Assert.True(armour);
             });
@@ -98,17 +99,18 @@ namespace JJBADio.Tests
             BaseAI near = Spawn("0 5"), mid = Spawn("14 0"), far = Spawn("0 -30");
             Run("wait 0.0166667");
 
-            Assert.Equal("Use Primary Swing", near.selectedSkilldriver.customName);
-            Assert.True(near.body.skillLocator.secondary.IsReady());
+            Assert.Equal("Use Secondary First Bomb", near.selectedSkilldriver.customName);
             Assert.Equal("Use Utility Bomb Dash", mid.selectedSkilldriver.customName);
             Assert.Equal(Vector3.right, mid.body.inputBank.moveVector);
             Assert.Equal("Chase", far.selectedSkilldriver.customName);
             Assert.Equal(Vector3.forward, far.body.inputBank.moveVector);
 
             string[] lines = Run("wait 0.05");
-            Assert.Contains("state: DioAI Weapon TheWorldPunch", lines);
             Assert.Contains("state: DioAI Body TimeSkip", lines);
             Assert.Equal("Use Special Sheer Heart Attack", mid.selectedSkilldriver.customName);
+            Assert.False(near.body.skillLocator.special.IsReady());
+            Run("wait 0.05");
+            Assert.Equal("Use Primary Swing", near.selectedSkilldriver.customName);
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace JJBADio.Tests
 
             GameObject master = MasterCatalog.FindMasterPrefab("TeltelixDioMonsterMaster");
             Assert.Equal(survivor.bodyPrefab, master.GetComponent<CharacterMaster>().bodyPrefab);
-            Assert.Equal(new[] { "Use Primary Swing", "Use Secondary First Bomb", "Use Utility Bomb Dash", "Use Special Sheer Heart Attack", "Chase" },
+            Assert.Equal(new[] { "Use Secondary First Bomb", "Use Utility Bomb Dash", "Use Special Sheer Heart Attack", "Use Primary Swing", "Chase" },
                 master.GetComponents<AISkillDriver>().Select(d => d.customName));
         }
 
