@@ -12,130 +12,130 @@ namespace JJBAMod.Survivors.Dio {
     /// </summary>
     public static class DioAI {
         public static void Init(GameObject bodyPrefab, string masterName) {
-            GameObject gameObject = Prefabs.CreateBlankMasterPrefab(bodyPrefab, masterName);
-            BaseAI component = gameObject.GetComponent<BaseAI>();
+            GameObject masterPrefab = Prefabs.CreateBlankMasterPrefab(bodyPrefab, masterName);
+            BaseAI baseAI = masterPrefab.GetComponent<BaseAI>();
             // A short damp time with a 360 degrees-per-second cap lets the AI turn onto a target
             // quickly without snapping instantly.
-            component.aimVectorDampTime = 0.1f;
-            component.aimVectorMaxSpeed = 360f;
+            baseAI.aimVectorDampTime = 0.1f;
+            baseAI.aimVectorMaxSpeed = 360f;
             // Unlike the primary driver below, only the fields that differ are set here; everything
             // else keeps its component default.
-            AISkillDriver aISkillDriver2 = gameObject.AddComponent<AISkillDriver>();
-            aISkillDriver2.customName = "Use Secondary First Bomb";
-            aISkillDriver2.skillSlot = SkillSlot.Secondary;
+            AISkillDriver secondaryDriver = masterPrefab.AddComponent<AISkillDriver>();
+            secondaryDriver.customName = "Use Secondary First Bomb";
+            secondaryDriver.skillSlot = SkillSlot.Secondary;
             // Needs the skill ready, otherwise it would take the same 0 to 8 range from the
             // primary driver below for good.
-            aISkillDriver2.requireSkillReady = true;
-            aISkillDriver2.minDistance = 0f;
-            aISkillDriver2.maxDistance = 8f;
-            aISkillDriver2.selectionRequiresTargetLoS = false;
-            aISkillDriver2.selectionRequiresOnGround = false;
-            aISkillDriver2.selectionRequiresAimTarget = false;
-            aISkillDriver2.maxTimesSelected = -1;
-            aISkillDriver2.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            aISkillDriver2.activationRequiresTargetLoS = false;
-            aISkillDriver2.activationRequiresAimTargetLoS = false;
+            secondaryDriver.requireSkillReady = true;
+            secondaryDriver.minDistance = 0f;
+            secondaryDriver.maxDistance = 8f;
+            secondaryDriver.selectionRequiresTargetLoS = false;
+            secondaryDriver.selectionRequiresOnGround = false;
+            secondaryDriver.selectionRequiresAimTarget = false;
+            secondaryDriver.maxTimesSelected = -1;
+            secondaryDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            secondaryDriver.activationRequiresTargetLoS = false;
+            secondaryDriver.activationRequiresAimTargetLoS = false;
             // The button is only pressed once the aim confirms on the target, unlike the other
             // drivers.
-            aISkillDriver2.activationRequiresAimConfirmation = true;
-            aISkillDriver2.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
-            aISkillDriver2.moveInputScale = 1f;
-            aISkillDriver2.aimType = AISkillDriver.AimType.AtMoveTarget;
-            aISkillDriver2.buttonPressType = AISkillDriver.ButtonPressType.Hold;
-            AISkillDriver aISkillDriver3 = gameObject.AddComponent<AISkillDriver>();
-            aISkillDriver3.customName = "Use Utility Bomb Dash";
-            aISkillDriver3.skillSlot = SkillSlot.Utility;
-            aISkillDriver3.requireSkillReady = true;
+            secondaryDriver.activationRequiresAimConfirmation = true;
+            secondaryDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
+            secondaryDriver.moveInputScale = 1f;
+            secondaryDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
+            secondaryDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            AISkillDriver utilityDriver = masterPrefab.AddComponent<AISkillDriver>();
+            utilityDriver.customName = "Use Utility Bomb Dash";
+            utilityDriver.skillSlot = SkillSlot.Utility;
+            utilityDriver.requireSkillReady = true;
             // The 8 to 20 range starts where the melee drivers stop, so this driver only fires
             // outside punch range.
-            aISkillDriver3.minDistance = 8f;
-            aISkillDriver3.maxDistance = 20f;
+            utilityDriver.minDistance = 8f;
+            utilityDriver.maxDistance = 20f;
             // Selection needs line of sight, so the dash is not picked through walls.
-            aISkillDriver3.selectionRequiresTargetLoS = true;
-            aISkillDriver3.selectionRequiresOnGround = false;
-            aISkillDriver3.selectionRequiresAimTarget = false;
-            aISkillDriver3.maxTimesSelected = -1;
-            aISkillDriver3.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            aISkillDriver3.activationRequiresTargetLoS = false;
-            aISkillDriver3.activationRequiresAimTargetLoS = false;
-            aISkillDriver3.activationRequiresAimConfirmation = false;
+            utilityDriver.selectionRequiresTargetLoS = true;
+            utilityDriver.selectionRequiresOnGround = false;
+            utilityDriver.selectionRequiresAimTarget = false;
+            utilityDriver.maxTimesSelected = -1;
+            utilityDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            utilityDriver.activationRequiresTargetLoS = false;
+            utilityDriver.activationRequiresAimTargetLoS = false;
+            utilityDriver.activationRequiresAimConfirmation = false;
             // Moves away from the target while the dash is used.
-            aISkillDriver3.movementType = AISkillDriver.MovementType.FleeMoveTarget;
-            aISkillDriver3.moveInputScale = 1f;
-            aISkillDriver3.aimType = AISkillDriver.AimType.AtMoveTarget;
-            aISkillDriver3.buttonPressType = AISkillDriver.ButtonPressType.Hold;
-            AISkillDriver aISkillDriver4 = gameObject.AddComponent<AISkillDriver>();
-            aISkillDriver4.customName = "Use Special Sheer Heart Attack";
-            aISkillDriver4.skillSlot = SkillSlot.Special;
-            aISkillDriver4.requireSkillReady = true;
+            utilityDriver.movementType = AISkillDriver.MovementType.FleeMoveTarget;
+            utilityDriver.moveInputScale = 1f;
+            utilityDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
+            utilityDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            AISkillDriver specialDriver = masterPrefab.AddComponent<AISkillDriver>();
+            specialDriver.customName = "Use Special Sheer Heart Attack";
+            specialDriver.skillSlot = SkillSlot.Special;
+            specialDriver.requireSkillReady = true;
             // Shares the 0 to 8 band with the secondary and primary drivers, so up close it runs
             // when the secondary is not ready, ahead of the primary.
-            aISkillDriver4.minDistance = 0f;
-            aISkillDriver4.maxDistance = 20f;
-            aISkillDriver4.selectionRequiresTargetLoS = false;
-            aISkillDriver4.selectionRequiresOnGround = false;
-            aISkillDriver4.selectionRequiresAimTarget = false;
-            aISkillDriver4.maxTimesSelected = -1;
-            aISkillDriver4.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            aISkillDriver4.activationRequiresTargetLoS = false;
-            aISkillDriver4.activationRequiresAimTargetLoS = false;
-            aISkillDriver4.activationRequiresAimConfirmation = false;
-            aISkillDriver4.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
-            aISkillDriver4.moveInputScale = 1f;
-            aISkillDriver4.aimType = AISkillDriver.AimType.AtMoveTarget;
-            aISkillDriver4.buttonPressType = AISkillDriver.ButtonPressType.Hold;
-            AISkillDriver aISkillDriver = gameObject.AddComponent<AISkillDriver>();
-            aISkillDriver.customName = "Use Primary Swing";
-            aISkillDriver.skillSlot = SkillSlot.Primary;
-            aISkillDriver.requiredSkill = null;
+            specialDriver.minDistance = 0f;
+            specialDriver.maxDistance = 20f;
+            specialDriver.selectionRequiresTargetLoS = false;
+            specialDriver.selectionRequiresOnGround = false;
+            specialDriver.selectionRequiresAimTarget = false;
+            specialDriver.maxTimesSelected = -1;
+            specialDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            specialDriver.activationRequiresTargetLoS = false;
+            specialDriver.activationRequiresAimTargetLoS = false;
+            specialDriver.activationRequiresAimConfirmation = false;
+            specialDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
+            specialDriver.moveInputScale = 1f;
+            specialDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
+            specialDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            AISkillDriver primaryDriver = masterPrefab.AddComponent<AISkillDriver>();
+            primaryDriver.customName = "Use Primary Swing";
+            primaryDriver.skillSlot = SkillSlot.Primary;
+            primaryDriver.requiredSkill = null;
             // The primary driver ignores cooldown readiness, so any enemy within 8 units that the
             // skill drivers above leave keeps it selected and the button held.
-            aISkillDriver.requireSkillReady = false;
-            aISkillDriver.requireEquipmentReady = false;
+            primaryDriver.requireSkillReady = false;
+            primaryDriver.requireEquipmentReady = false;
             // Infinite health bounds mean health fractions never exclude this driver.
-            aISkillDriver.minUserHealthFraction = float.NegativeInfinity;
-            aISkillDriver.maxUserHealthFraction = float.PositiveInfinity;
-            aISkillDriver.minTargetHealthFraction = float.NegativeInfinity;
-            aISkillDriver.maxTargetHealthFraction = float.PositiveInfinity;
-            aISkillDriver.minDistance = 0f;
-            aISkillDriver.maxDistance = 8f;
-            aISkillDriver.selectionRequiresTargetLoS = false;
-            aISkillDriver.selectionRequiresOnGround = false;
-            aISkillDriver.selectionRequiresAimTarget = false;
+            primaryDriver.minUserHealthFraction = float.NegativeInfinity;
+            primaryDriver.maxUserHealthFraction = float.PositiveInfinity;
+            primaryDriver.minTargetHealthFraction = float.NegativeInfinity;
+            primaryDriver.maxTargetHealthFraction = float.PositiveInfinity;
+            primaryDriver.minDistance = 0f;
+            primaryDriver.maxDistance = 8f;
+            primaryDriver.selectionRequiresTargetLoS = false;
+            primaryDriver.selectionRequiresOnGround = false;
+            primaryDriver.selectionRequiresAimTarget = false;
             // -1 removes the limit on how many times the driver may be picked.
-            aISkillDriver.maxTimesSelected = -1;
-            aISkillDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            aISkillDriver.activationRequiresTargetLoS = false;
-            aISkillDriver.activationRequiresAimTargetLoS = false;
-            aISkillDriver.activationRequiresAimConfirmation = false;
-            aISkillDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
-            aISkillDriver.moveInputScale = 1f;
-            aISkillDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
-            aISkillDriver.ignoreNodeGraph = false;
-            aISkillDriver.shouldSprint = false;
-            aISkillDriver.shouldFireEquipment = false;
-            aISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            primaryDriver.maxTimesSelected = -1;
+            primaryDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            primaryDriver.activationRequiresTargetLoS = false;
+            primaryDriver.activationRequiresAimTargetLoS = false;
+            primaryDriver.activationRequiresAimConfirmation = false;
+            primaryDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
+            primaryDriver.moveInputScale = 1f;
+            primaryDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
+            primaryDriver.ignoreNodeGraph = false;
+            primaryDriver.shouldSprint = false;
+            primaryDriver.shouldFireEquipment = false;
+            primaryDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
             // -1 keeps the default update interval instead of forcing a custom one.
-            aISkillDriver.driverUpdateTimerOverride = -1f;
-            aISkillDriver.resetCurrentEnemyOnNextDriverSelection = false;
-            aISkillDriver.noRepeat = false;
-            aISkillDriver.nextHighPriorityOverride = null;
+            primaryDriver.driverUpdateTimerOverride = -1f;
+            primaryDriver.resetCurrentEnemyOnNextDriverSelection = false;
+            primaryDriver.noRepeat = false;
+            primaryDriver.nextHighPriorityOverride = null;
             // Fallback with no skill and unbounded range. It must stay last or it would block
             // every skill driver below it.
-            AISkillDriver aISkillDriver5 = gameObject.AddComponent<AISkillDriver>();
-            aISkillDriver5.customName = "Chase";
-            aISkillDriver5.skillSlot = SkillSlot.None;
-            aISkillDriver5.requireSkillReady = false;
-            aISkillDriver5.minDistance = 0f;
-            aISkillDriver5.maxDistance = float.PositiveInfinity;
-            aISkillDriver5.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            aISkillDriver5.activationRequiresTargetLoS = false;
-            aISkillDriver5.activationRequiresAimTargetLoS = false;
-            aISkillDriver5.activationRequiresAimConfirmation = false;
-            aISkillDriver5.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
-            aISkillDriver5.moveInputScale = 1f;
-            aISkillDriver5.aimType = AISkillDriver.AimType.AtMoveTarget;
-            aISkillDriver5.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            AISkillDriver chaseDriver = masterPrefab.AddComponent<AISkillDriver>();
+            chaseDriver.customName = "Chase";
+            chaseDriver.skillSlot = SkillSlot.None;
+            chaseDriver.requireSkillReady = false;
+            chaseDriver.minDistance = 0f;
+            chaseDriver.maxDistance = float.PositiveInfinity;
+            chaseDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            chaseDriver.activationRequiresTargetLoS = false;
+            chaseDriver.activationRequiresAimTargetLoS = false;
+            chaseDriver.activationRequiresAimConfirmation = false;
+            chaseDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
+            chaseDriver.moveInputScale = 1f;
+            chaseDriver.aimType = AISkillDriver.AimType.AtMoveTarget;
+            chaseDriver.buttonPressType = AISkillDriver.ButtonPressType.Hold;
         }
     }
 }
