@@ -425,7 +425,7 @@ namespace JJBAMod.Survivors.Dio
             Skills.AddSpecialSkills(bodyPrefab, mudaRushSkill, mudaFinisherSkill);
 
             // Stand special: blood drain or vaporization freezing
-            SkillDef drainSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
+            StandSkillDef drainSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
                 skillName = "DioBloodDrain",
                 skillNameToken = DIO_PREFIX + "STANDSPECIAL_DRAIN_NAME",
@@ -442,9 +442,9 @@ namespace JJBAMod.Survivors.Dio
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            ((StandSkillDef)drainSkill).standCost = 10f;
+            drainSkill.standCost = 10f;
 
-            SkillDef freezingSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
+            StandSkillDef freezingSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
                 skillName = "DioVaporizationFreezing",
                 skillNameToken = DIO_PREFIX + "STANDSPECIAL_FREEZE_NAME",
@@ -461,7 +461,7 @@ namespace JJBAMod.Survivors.Dio
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            ((StandSkillDef)freezingSkill).standCost = 15f;
+            freezingSkill.standCost = 15f;
 
             // The stand special slot comes from ExtraSkills with the drain skill as its first
             // entry; freezing is added to the same family as an alternative.
@@ -469,7 +469,7 @@ namespace JJBAMod.Survivors.Dio
             Skills.AddSkillToFamily(standSpecialSlot.skillFamily, freezingSkill);
 
             // Ultimate: THE WORLD stops time
-            SkillDef timeStopSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
+            StandSkillDef timeStopSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
                 skillName = "DioTimeStop",
                 skillNameToken = DIO_PREFIX + "ULTIMATE_TIMESTOP_NAME",
@@ -486,7 +486,7 @@ namespace JJBAMod.Survivors.Dio
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            ((StandSkillDef)timeStopSkill).standCost = 50f;
+            timeStopSkill.standCost = 50f;
 
             // The ultimate family is created under its own names and then registered as the
             // ultimate in ExtraSkills.Slots, with the dive added as a second choice.
@@ -494,7 +494,7 @@ namespace JJBAMod.Survivors.Dio
             Skills.AddSkillToFamily(ultimateFamily.skillFamily, timeStopSkill);
 
             // Ultimate alternative: the dive
-            SkillDef wryyyDiveSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
+            StandSkillDef wryyyDiveSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
                 skillName = "DioWryyyDive",
                 skillNameToken = DIO_PREFIX + "ULTIMATE_DIVE_NAME",
@@ -511,7 +511,7 @@ namespace JJBAMod.Survivors.Dio
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            ((StandSkillDef)wryyyDiveSkill).standCost = 35f;
+            wryyyDiveSkill.standCost = 35f;
 
             Skills.AddSkillToFamily(ultimateFamily.skillFamily, wryyyDiveSkill);
 
@@ -519,7 +519,7 @@ namespace JJBAMod.Survivors.Dio
             ExtraSkills.Slots(bodyPrefab).skill = ultimateFamily;
 
             // Heat attack: the road roller
-            SkillDef heatAttackSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
+            StandSkillDef heatAttackSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
                 skillName = "DioRoadRoller",
                 skillNameToken = DIO_PREFIX + "HEAT_NAME",
@@ -536,7 +536,7 @@ namespace JJBAMod.Survivors.Dio
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            ((StandSkillDef)heatAttackSkill).standCost = 40f;
+            heatAttackSkill.standCost = 40f;
 
             // The heat attack has a family of just one skill.
             GenericSkill heatFamily = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, "HeatAttack", "HeatAttack");
