@@ -48,9 +48,9 @@ namespace JJBAMod.Survivors.Dio
                 standPunchHitSoundEvents[i] = Modules.Content.CreateAndAddNetworkSoundEventDef(DioSounds.standPunchHits[i]);
             }
 
-            dioPunchHitSoundEvent = Modules.Content.CreateAndAddNetworkSoundEventDef("Play_bandit2_m2_impact");
-            knifeHitSoundEvent = Modules.Content.CreateAndAddNetworkSoundEventDef("Play_JJBA_KnifeHit");
-            timeSkipHitSoundEvent = Modules.Content.CreateAndAddNetworkSoundEventDef("Play_Dio_TimeSkipHit");
+            dioPunchHitSoundEvent = Modules.Content.CreateAndAddNetworkSoundEventDef(DioSounds.dioPunchHit);
+            knifeHitSoundEvent = Modules.Content.CreateAndAddNetworkSoundEventDef(DioSounds.knifeHit);
+            timeSkipHitSoundEvent = Modules.Content.CreateAndAddNetworkSoundEventDef(DioSounds.timeSkipHit);
 
             theWorldModel = _assetBundle.LoadAsset<GameObject>("mdlTheWorld3");
             cutInTexture = _assetBundle.LoadAsset<Texture2D>("texDioCutIn");

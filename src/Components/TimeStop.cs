@@ -120,8 +120,8 @@ namespace JJBAMod.Survivors.Dio.Components
                 if (frozen) frozen.Release();
             frozenProjectiles.Clear();
 
-            Util.PlaySound("Play_JJBA_TimeResume", gameObject);
-            Util.PlaySound("Play_Dio_TimeResume", gameObject);
+            Util.PlaySound(DioSounds.timeResume, gameObject);
+            Util.PlaySound(DioSounds.timeResumeLine, gameObject);
         }
 
         private void Update()

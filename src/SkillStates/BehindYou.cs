@@ -57,8 +57,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             if (standUser) standUser.UseStand(15f);
 
-            Util.PlaySound("Play_JJBA_TimeStop", gameObject);
-            Util.PlaySound("Play_Dio_TimeSkip", gameObject);
+            Util.PlaySound(DioSounds.timeStop, gameObject);
+            Util.PlaySound(DioSounds.timeSkip, gameObject);
 
             TimeStop timeStop = GetComponent<TimeStop>();
             // A time stop already running is left alone rather than restarted with this shorter

@@ -44,7 +44,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             PlayAnimation("FullBody, Override", "DrainStart", "ShootGun.playbackRate", lungeTime);
 
-            Util.PlaySound("Play_Dio_DrainLunge", gameObject);
+            Util.PlaySound(DioSounds.drainLunge, gameObject);
 
             DioAura.Surge(gameObject, lungeTime + 0.3f);
 
@@ -135,7 +135,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             PlayAnimation("FullBody, Override", "DrainGrab", "ShootGun.playbackRate", grabTime);
 
-            Util.PlaySound("Play_Dio_DrainGrab", gameObject);
+            Util.PlaySound(DioSounds.drainGrab, gameObject);
 
             Blood();
 
@@ -233,7 +233,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             // The sucking noise lands with every other tick, not all six.
             if (index % 2 == 0)
-                Util.PlaySound("Play_Dio_DrainSuck", gameObject);
+                Util.PlaySound(DioSounds.drainSuck, gameObject);
 
             Blood();
 
@@ -254,7 +254,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             PlayAnimation("FullBody, Override", "DrainEnd", "ShootGun.playbackRate", endTime);
 
-            Util.PlaySound("Play_Dio_DrainEnd", gameObject);
+            Util.PlaySound(DioSounds.drainEnd, gameObject);
         }
 
         private void Blood()

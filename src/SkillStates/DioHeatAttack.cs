@@ -70,7 +70,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 if (standUser)
                     standUser.PlayStandAnimation("GhaStart");
 
-                Util.PlaySound("Play_Dio_HeatStart", gameObject);
+                Util.PlaySound(DioSounds.heatStart, gameObject);
             }
 
             // Invincibility covers the wind-up plus 0.2s, even for non-bosses, which leave on the

@@ -54,8 +54,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             forward = characterDirection ? characterDirection.forward : transform.forward;
 
-            Util.PlaySound("Play_JJBA_TimeStop", gameObject);
-            Util.PlaySound("Play_Dio_TimeSkip", gameObject);
+            Util.PlaySound(DioSounds.timeStop, gameObject);
+            Util.PlaySound(DioSounds.timeSkip, gameObject);
 
             TimeStop timeStop = GetComponent<TimeStop>();
 
@@ -153,7 +153,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             Flash(characterBody.corePosition, 0.8f);
 
-            Util.PlaySound("Play_Dio_HeatStart", gameObject);
+            Util.PlaySound(DioSounds.heatStart, gameObject);
 
             if (standUser)
             {
@@ -233,7 +233,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             ShakeEmitter.CreateSimpleShakeEmitter(hitPoint, new Wave { amplitude = 3f, frequency = 25f }, 0.4f, 40f, true);
 
-            Util.PlaySound("Play_Dio_HeatHit", gameObject);
+            Util.PlaySound(DioSounds.heatHit, gameObject);
 
             Hit(21f, 0f, true, away * 6000f + Vector3.up * 1200f);
         }

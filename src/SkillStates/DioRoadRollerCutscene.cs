@@ -25,8 +25,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         /// </summary>
         private static readonly Segment[] segments =
         {
-            new Segment { userState = "GhaHit", standState = "GhaHit", cameraSegment = "hit", frames = 86f, sound = "Play_Dio_GhaHit" },
-            new Segment { userState = "GhaCut", cameraSegment = "cut", frames = 36f, sound = "Play_Dio_GhaAtk", clipTotalFrames = 46f },
+            new Segment { userState = "GhaHit", standState = "GhaHit", cameraSegment = "hit", frames = 86f, sound = DioSounds.ghaHit },
+            new Segment { userState = "GhaCut", cameraSegment = "cut", frames = 36f, sound = DioSounds.ghaAtk, clipTotalFrames = 46f },
             new Segment { userState = "GhaAtk", cameraSegment = "atk", frames = 391f },
             new Segment { userState = "GhaEnd", cameraSegment = "atk_e", frames = 51f },
         };

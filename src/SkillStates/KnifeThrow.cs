@@ -22,7 +22,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         protected virtual float DamageCoefficient => 1.6f;
         protected virtual float BaseDuration => baseDuration;
         protected virtual string AnimationState => "KnifeThrow";
-        protected virtual string Sound => "Play_Dio_KnifeThrow";
+        protected virtual string Sound => DioSounds.knifeThrow;
         protected virtual void OnThrow() { }
 
         public override void OnEnter()

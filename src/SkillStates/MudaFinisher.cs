@@ -62,7 +62,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             // The full volley, hitting on the prefix's own punch peaks.
             PlayCrossfade("Gesture, Override", "StandPunch3", "Slash.playbackRate", duration, 0.05f);
 
-            Util.PlaySound("Play_Dio_Muda", gameObject);
+            Util.PlaySound(DioSounds.muda, gameObject);
 
             DioAura.Surge(gameObject, duration + 0.3f);
 

@@ -15,8 +15,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         protected override float HitDamageCoefficient => 0.7f;
         protected override float FinisherDamageCoefficient => 5f;
         protected override float StandCost => 30f;
-        protected override string StartSound => "Play_Dio_Rush";
-        protected override string FinishSound => "Play_Dio_RushFinish";
+        protected override string StartSound => DioSounds.rushStart;
+        protected override string FinishSound => DioSounds.rushFinish;
         protected override string[] SwingSounds => DioSounds.standPunchSwings;
         protected override NetworkSoundEventDef[] HitSounds => DioAssets.standPunchHitSoundEvents;
     }

@@ -58,7 +58,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         void Fire()
         {
             fired = true;
-            Util.PlaySound("Play_Dio_TimeStopShot", gameObject);
+            Util.PlaySound(DioSounds.timeStopShot, gameObject);
             if (!isAuthority) return;
 
             Ray aim = GetAimRay();

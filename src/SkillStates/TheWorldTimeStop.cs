@@ -11,8 +11,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         public static StandCinematic.Track track;
 
         private static readonly Segment[] segments = {
-            new Segment { userState = "TimeStopStart", standState = "TimeStopStart", cameraSegment = "s1", frames = 32f, sound = "Play_Dio_TheWorld" },
-            new Segment { userState = "TimeStopHold", standState = "TimeStopHold", cameraSegment = "s2", frames = 52f, sound = "Play_Dio_TimeStopShot" }
+            new Segment { userState = "TimeStopStart", standState = "TimeStopStart", cameraSegment = "s1", frames = 32f, sound = DioSounds.timeStopCall },
+            new Segment { userState = "TimeStopHold", standState = "TimeStopHold", cameraSegment = "s2", frames = 52f, sound = DioSounds.timeStopShot }
         };
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             if (stopped || time < stopTime) return;
             stopped = true;
 
-            Util.PlaySound("Play_JJBA_TimeStop", gameObject);
+            Util.PlaySound(DioSounds.timeStop, gameObject);
             TimeStop timeStop = GetComponent<TimeStop>();
             // Lasts 5 s after the cutscene and its end hold finish, plus the cutscene time still
             // left after the stop.

@@ -48,8 +48,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             if (StopsTime)
             {
-                Util.PlaySound("Play_JJBA_TimeStop", gameObject);
-                Util.PlaySound("Play_Dio_TimeSkip", gameObject);
+                Util.PlaySound(DioSounds.timeStop, gameObject);
+                Util.PlaySound(DioSounds.timeSkip, gameObject);
                 var timeStop = GetComponent<Components.TimeStop>();
                 // Only starts a stop when none is running, so a dash inside an active stop does
                 // not extend or restart it.
@@ -58,7 +58,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             }
             else
             {
-                Util.PlaySound("Play_Dio_Step", gameObject);
+                Util.PlaySound(DioSounds.step, gameObject);
             }
 
             PlayAnimation("Gesture, Override", "Blink", "ThrowBomb.playbackRate", 0.3f);

@@ -62,7 +62,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             standUser = GetComponent<StandUser>();
 
             PlayAnimation("FullBody, Override", "DrainGrab", "ShootGun.playbackRate", grabTime, 0.0f);
-            Util.PlaySound("Play_Dio_DrainGrab", gameObject);
+            Util.PlaySound(DioSounds.drainGrab, gameObject);
 
             DioAura.Surge(gameObject, duration);
 
@@ -108,7 +108,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             // The end animation fills the time that's left: 1.05 - 0.7 = 0.35 s.
             PlayAnimation("FullBody, Override", "DrainEnd", "ShootGun.playbackRate", duration - shatterTime, 0.0f);
             if (standUser) standUser.PlayStandAnimation("Punch3", 0.05f);
-            Util.PlaySound("Play_Dio_HeatHit", gameObject);
+            Util.PlaySound(DioSounds.heatHit, gameObject);
             Util.PlaySound(DioSounds.PunchShout(2), gameObject);
 
             Vector3 at = VictimPosition();

@@ -38,7 +38,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             }
 
             PlayAnimation("Gesture, Override", "Blink", "ThrowBomb.playbackRate", leapTime);
-            Util.PlaySound("Play_Dio_Dash", gameObject);
+            Util.PlaySound(DioSounds.dash, gameObject);
             DioAura.Surge(gameObject, leapTime + hangTime + maxDiveTime);
 
             if (DioFX.goldFlash)
@@ -105,10 +105,10 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             {
                 // Like BehindYou, an already running time stop is not restarted.
                 timeStop.Begin(3f);
-                Util.PlaySound("Play_JJBA_TimeStop", gameObject);
+                Util.PlaySound(DioSounds.timeStop, gameObject);
             }
 
-            Util.PlaySound("Play_Dio_TheWorld", gameObject);
+            Util.PlaySound(DioSounds.timeStopCall, gameObject);
             if (DioFX.timeStopFlash)
                 EffectManager.SpawnEffect(DioFX.timeStopFlash,
                     new EffectData { origin = characterBody.corePosition, scale = 0.5f }, false);
@@ -178,8 +178,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             Vector3 origin = characterBody.footPosition;
 
-            Util.PlaySound("Play_Dio_HeatHit", gameObject);
-            Util.PlaySound("Play_Dio_GhaHit", gameObject);
+            Util.PlaySound(DioSounds.heatHit, gameObject);
+            Util.PlaySound(DioSounds.ghaHit, gameObject);
 
             if (DioFX.goldFlash)
                 EffectManager.SpawnEffect(DioFX.goldFlash, new EffectData { origin = origin, scale = 4.8f }, false);
