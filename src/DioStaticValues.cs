@@ -65,7 +65,7 @@ namespace JJBAMod.Survivors.Dio {
         public const int drainTicks = 6;
         public const float drainEndDamageCoefficient = 5f;
         /// <summary>
-        /// Heals back 0.5 of something. What the fraction applies to is decided elsewhere.
+        /// Part of a drain hit's damage that heals Dio back.
         /// </summary>
         public const float drainHealFraction = 0.5f;
         public const float drainStandRestore = 4f;

@@ -187,7 +187,7 @@ namespace JJBAMod.Survivors.Dio
                 maxGauge = 130f,
             });
 
-            bodyPrefab.AddComponent<StandTracker>().maxTrackingDistance = 15f;
+            bodyPrefab.AddComponent<StandTracker>().maxTrackingDistance = DioStaticValues.punchLockOnRange;
 
             bodyPrefab.AddComponent<DioAura>();
 
@@ -226,7 +226,7 @@ namespace JJBAMod.Survivors.Dio
             if (info.HasModdedDamageType(DioAssets.vampireDamageType))
             {
                 // Heals 12% of the damage dealt; a 100 damage hit restores 12 health.
-                attacker.healthComponent.Heal(report.damageDealt * 0.12f, default, true);
+                attacker.healthComponent.Heal(report.damageDealt * DioStaticValues.vampireHealFraction, default, true);
             }
 
             // drain hits heal more and feed the stand
@@ -234,10 +234,10 @@ namespace JJBAMod.Survivors.Dio
             {
                 // Heals half the damage dealt and adds 4 to the stand gauge; a 100 damage hit
                 // restores 50 health.
-                attacker.healthComponent.Heal(report.damageDealt * 0.5f, default, true);
+                attacker.healthComponent.Heal(report.damageDealt * DioStaticValues.drainHealFraction, default, true);
                 StandUser user = attacker.GetComponent<StandUser>();
                 // An attacker without a StandUser still gets healed, but no gauge is restored.
-                if (user) user.Restore(4f);
+                if (user) user.Restore(DioStaticValues.drainStandRestore);
             }
         }
 
@@ -332,7 +332,7 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(StingyEyes)),
                 activationStateMachineName = "Weapon2",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 6f,
+                baseRechargeInterval = DioStaticValues.stingyEyesCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 mustKeyPress = false,
@@ -356,14 +356,14 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(TimeSkip)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 8f,
+                baseRechargeInterval = DioStaticValues.timeSkipCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 isCombatSkill = true,
             });
             // Utility and special skills add a stand gauge cost on top of the cooldown, taken from
             // maxGauge, which is 130.
-            timeSkipSkill.standCost = 20f;
+            timeSkipSkill.standCost = DioStaticValues.timeSkipStandCost;
 
             StandSkillDef behindYouSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
@@ -375,12 +375,12 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(BehindYou)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 6f,
+                baseRechargeInterval = DioStaticValues.behindYouCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 isCombatSkill = true,
             });
-            behindYouSkill.standCost = 15f;
+            behindYouSkill.standCost = DioStaticValues.behindYouStandCost;
 
             Skills.AddUtilitySkills(bodyPrefab, timeSkipSkill, behindYouSkill);
 
@@ -402,7 +402,7 @@ namespace JJBAMod.Survivors.Dio
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            mudaRushSkill.standCost = 30f;
+            mudaRushSkill.standCost = DioStaticValues.rushStandCost;
 
             StandSkillDef mudaFinisherSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
@@ -414,13 +414,13 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(MudaFinisher)),
                 activationStateMachineName = "Weapon2",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 8f,
+                baseRechargeInterval = DioStaticValues.mudaCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            mudaFinisherSkill.standCost = 25f;
+            mudaFinisherSkill.standCost = DioStaticValues.mudaStandCost;
 
             Skills.AddSpecialSkills(bodyPrefab, mudaRushSkill, mudaFinisherSkill);
 
@@ -435,14 +435,14 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(DioBloodDrain)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 12f,
+                baseRechargeInterval = DioStaticValues.drainCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 mustKeyPress = true,
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            drainSkill.standCost = 10f;
+            drainSkill.standCost = DioStaticValues.drainStandCost;
 
             StandSkillDef freezingSkill = Skills.CreateSkillDef<StandSkillDef>(new SkillDefInfo
             {
@@ -454,14 +454,14 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(VaporizationFreezing)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 10f,
+                baseRechargeInterval = DioStaticValues.freezeCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 mustKeyPress = true,
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            freezingSkill.standCost = 15f;
+            freezingSkill.standCost = DioStaticValues.freezeStandCost;
 
             // The stand special slot comes from ExtraSkills with the drain skill as its first
             // entry; freezing is added to the same family as an alternative.
@@ -479,14 +479,14 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(TheWorldUltimate)),
                 activationStateMachineName = "Weapon2",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 40f,
+                baseRechargeInterval = DioStaticValues.timeStopCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 mustKeyPress = true,
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            timeStopSkill.standCost = 50f;
+            timeStopSkill.standCost = DioStaticValues.timeStopStandCost;
 
             // The ultimate family is created under its own names and then registered as the
             // ultimate in ExtraSkills.Slots, with the dive added as a second choice.
@@ -504,14 +504,14 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(WryyyDive)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 25f,
+                baseRechargeInterval = DioStaticValues.diveCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 mustKeyPress = true,
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            wryyyDiveSkill.standCost = 35f;
+            wryyyDiveSkill.standCost = DioStaticValues.diveStandCost;
 
             Skills.AddSkillToFamily(ultimateFamily.skillFamily, wryyyDiveSkill);
 
@@ -529,14 +529,14 @@ namespace JJBAMod.Survivors.Dio
                 activationState = new SerializableEntityStateType(typeof(DioHeatAttack)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 25f,
+                baseRechargeInterval = DioStaticValues.heatCooldown,
                 baseMaxStock = 1,
                 fullRestockOnAssign = true,
                 mustKeyPress = true,
                 isCombatSkill = true,
                 cancelSprintingOnActivation = true,
             });
-            heatAttackSkill.standCost = 40f;
+            heatAttackSkill.standCost = DioStaticValues.heatStandCost;
 
             // The heat attack has a family of just one skill.
             GenericSkill heatFamily = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, "HeatAttack", "HeatAttack");

@@ -55,7 +55,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             // instead of normalizing a tiny vector.
             forward = aimForward.sqrMagnitude > 0.01f ? aimForward.normalized : transform.forward;
 
-            if (standUser) standUser.UseStand(15f);
+            if (standUser) standUser.UseStand(DioStaticValues.behindYouStandCost);
 
             Util.PlaySound(DioSounds.timeStop, gameObject);
             Util.PlaySound(DioSounds.timeSkip, gameObject);
@@ -92,7 +92,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 searchOrigin = aim.origin,
                 searchDirection = aim.direction,
                 sortMode = BullseyeSearch.SortMode.DistanceAndAngle,
-                maxDistanceFilter = 30f,
+                maxDistanceFilter = DioStaticValues.behindYouRange,
                 maxAngleFilter = 30f
             };
             search.RefreshCandidates();
@@ -157,7 +157,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         private Vector3 BlinkSpot()
         {
             Vector3 origin = characterBody.corePosition;
-            float distance = 14f;
+            float distance = DioStaticValues.behindYouBlinkDistance;
 
             RaycastHit wallHit;
             if (Physics.SphereCast(origin, 0.5f, forward, out wallHit, distance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
@@ -200,7 +200,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 teamIndex = GetTeam(),
                 position = center,
                 radius = 4f,
-                baseDamage = 5f * damageStat,
+                baseDamage = DioStaticValues.behindYouDamageCoefficient * damageStat,
                 baseForce = 0f,
                 bonusForce = forward * 4000f + Vector3.up * 1000f,
                 procCoefficient = 1f,

@@ -52,7 +52,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         }
 
         /// <summary>Subclass hook: cheaper or free variants of the drain.</summary>
-        protected virtual float StandCost { get { return 10f; } }
+        protected virtual float StandCost { get { return DioStaticValues.drainStandCost; } }
 
         /// <summary>Subclass hook: the attack that checks for a catch during the lunge.</summary>
         protected virtual OverlapAttack LungeAttack()
@@ -74,7 +74,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 return;
 
             if (characterMotor)
-                characterMotor.velocity = lungeDirection * 22f;
+                characterMotor.velocity = lungeDirection * DioStaticValues.drainLungeSpeed;
 
             hits.Clear();
             // The first hurtbox caught wins; any others hit on the same tick are ignored.
@@ -140,9 +140,9 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             Blood();
 
             // Covers the whole state: 0.25 + 0.2 * 6 + 0.45 = 1.9s.
-            DioAura.Surge(gameObject, grabTime + tickInterval * 6f + endTime);
+            DioAura.Surge(gameObject, grabTime + tickInterval * DioStaticValues.drainTicks + endTime);
 
-            attack = MakeAttack(gameObject, GetTeam(), 1.2f * damageStat, RollCrit(), FindHitBoxGroup("SwordGroup"));
+            attack = MakeAttack(gameObject, GetTeam(), DioStaticValues.drainTickDamageCoefficient * damageStat, RollCrit(), FindHitBoxGroup("SwordGroup"));
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                     return;
 
                 // Elapsed time decides how many ticks are due.
-                int due = Mathf.Min(6, 1 + (int)((fixedAge - grabTime) / tickInterval));
+                int due = Mathf.Min(DioStaticValues.drainTicks, 1 + (int)((fixedAge - grabTime) / tickInterval));
 
                 while (ticks < due)
                     Tick(ticks++);
@@ -191,7 +191,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
                 // Ending early for a dead or missing victim is only decided by the authority, and
                 // never before the first tick.
-                if (ticks >= 6 || (isAuthority && gone && ticks > 0))
+                if (ticks >= DioStaticValues.drainTicks || (isAuthority && gone && ticks > 0))
                     End();
             }
             else
@@ -209,7 +209,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                         attack.ResetIgnoredHealthComponents();
                         // The throw is one heavier hit with no stun and a forward and upward
                         // launch.
-                        attack.damage = 5f * damageStat;
+                        attack.damage = DioStaticValues.drainEndDamageCoefficient * damageStat;
                         attack.damageType = DamageTypeCombo.GenericSpecial;
                         attack.forceVector = transform.forward * 3000f + Vector3.up * 1200f;
 

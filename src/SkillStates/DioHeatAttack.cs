@@ -60,7 +60,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             }
 
             if (standUser)
-                standUser.UseStand(40f);
+                standUser.UseStand(DioStaticValues.heatStandCost);
 
             // Only bosses play the wind-up.
             if (boss)
@@ -97,7 +97,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 searchOrigin = aimRay.origin,
                 searchDirection = aimRay.direction,
                 sortMode = BullseyeSearch.SortMode.DistanceAndAngle,
-                maxDistanceFilter = 30f,
+                maxDistanceFilter = DioStaticValues.heatRange,
                 maxAngleFilter = 45f
             };
 

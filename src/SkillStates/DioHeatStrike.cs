@@ -99,7 +99,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
                 jabIndex++;
 
-                Hit(3f, 200f, false, default);
+                Hit(DioStaticValues.heatHitDamageCoefficient, 200f, false, default);
             }
 
             // Stand windup into the finishing punch.
@@ -235,7 +235,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             Util.PlaySound(DioSounds.heatHit, gameObject);
 
-            Hit(21f, 0f, true, away * 6000f + Vector3.up * 1200f);
+            Hit(DioStaticValues.heatFinisherDamageCoefficient, 0f, true, away * 6000f + Vector3.up * 1200f);
         }
 
         private Vector3 HitPosition()

@@ -227,22 +227,22 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             // The while loops catch up on every threshold crossed in a single long frame, so no
             // hit is skipped.
             while (openingIndex < openingHits.Length && frame >= openingHits[openingIndex])
-            { openingIndex++; if (server) Hit(3f, 0.5f); }
+            { openingIndex++; if (server) Hit(DioStaticValues.ghaOpeningDamageCoefficient, 0.5f); }
 
             if (frame >= landing && !landed)
             {
                 landed = true;
                 if (Cinematic) Cinematic.Flash(new Color(1f, 0.95f, 0.8f, 0.8f));
-                if (server) Hit(12f, 1f);
+                if (server) Hit(DioStaticValues.ghaLandingDamageCoefficient, 1f);
             }
             while (frame >= nextPound && nextPound <= poundTo)
-            { nextPound += poundEvery; if (server) Hit(0.6f, 0.2f); }
+            { nextPound += poundEvery; if (server) Hit(DioStaticValues.ghaPoundDamageCoefficient, 0.2f); }
 
             if (frame >= finale && !finaleDone)
             {
                 finaleDone = true;
                 if (Cinematic) Cinematic.Flash(new Color(1f, 0.85f, 0.3f, 0.9f));
-                if (server) Hit(30f, 1f);
+                if (server) Hit(DioStaticValues.ghaFinaleDamageCoefficient, 1f);
             }
         }
 

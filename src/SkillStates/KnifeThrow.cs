@@ -16,10 +16,10 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         protected float duration;
         private bool thrown;
 
-        protected virtual int Count => 3;
-        protected virtual float Spread => 7f;
+        protected virtual int Count => DioStaticValues.knivesPerThrow;
+        protected virtual float Spread => DioStaticValues.knifeSpread;
         protected virtual int Rows => 1;
-        protected virtual float DamageCoefficient => 1.6f;
+        protected virtual float DamageCoefficient => DioStaticValues.knifeDamageCoefficient;
         protected virtual float BaseDuration => baseDuration;
         protected virtual string AnimationState => "KnifeThrow";
         protected virtual string Sound => DioSounds.knifeThrow;

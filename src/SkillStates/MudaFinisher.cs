@@ -46,7 +46,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             if (standUser)
             {
-                standUser.UseStand(25f);
+                standUser.UseStand(DioStaticValues.mudaStandCost);
 
                 // Aim the stand at the tracked target if there is one.
                 HurtBox target = isAuthority ? StandTracker.Of(gameObject)?.GetTrackingTarget() : null;
@@ -123,7 +123,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             // Each jab is its own hit; without the reset the overlap attack skips anything struck
             // by an earlier jab.
             attack.ResetIgnoredHealthComponents();
-            attack.damage = (finisher ? 9f : 3.5f) * damageStat;
+            attack.damage = (finisher ? DioStaticValues.mudaFinalDamageCoefficient : DioStaticValues.mudaDamageCoefficient) * damageStat;
             attack.forceVector = finisher ? flatAim * 4000f + Vector3.up * 1500f : flatAim * 400f;
             // Jabs stun for a second to hold the foe in place; the finisher drops the stun and
             // launches with the bigger force.

@@ -11,10 +11,10 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         /// <summary>
         /// Values handed to the shared StandRush; StandCost is spent from the stand meter.
         /// </summary>
-        protected override int Hits => 12;
-        protected override float HitDamageCoefficient => 0.7f;
-        protected override float FinisherDamageCoefficient => 5f;
-        protected override float StandCost => 30f;
+        protected override int Hits => DioStaticValues.rushHits;
+        protected override float HitDamageCoefficient => DioStaticValues.rushHitDamageCoefficient;
+        protected override float FinisherDamageCoefficient => DioStaticValues.rushFinisherDamageCoefficient;
+        protected override float StandCost => DioStaticValues.rushStandCost;
         protected override string StartSound => DioSounds.rushStart;
         protected override string FinishSound => DioSounds.rushFinish;
         protected override string[] SwingSounds => DioSounds.standPunchSwings;

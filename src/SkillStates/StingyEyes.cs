@@ -63,8 +63,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             Ray aim = GetAimRay();
             // A miss still gives a fixed convergence point 120 units out along the aim ray.
-            Vector3 endPoint = aim.GetPoint(120f);
-            if (Util.CharacterRaycast(gameObject, aim, out RaycastHit hit, 120f,
+            Vector3 endPoint = aim.GetPoint(DioStaticValues.stingyEyesRange);
+            if (Util.CharacterRaycast(gameObject, aim, out RaycastHit hit, DioStaticValues.stingyEyesRange,
                 LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Ignore))
             {
                 endPoint = hit.point;
@@ -90,10 +90,10 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                     minSpread = 0f,
                     maxSpread = 0f,
                     bulletCount = 1u,
-                    damage = 3.2f * damageStat,
+                    damage = DioStaticValues.stingyEyesDamageCoefficient * damageStat,
                     damageType = DamageTypeCombo.GenericSecondary,
                     falloffModel = BulletAttack.FalloffModel.None,
-                    maxDistance = 120f,
+                    maxDistance = DioStaticValues.stingyEyesRange,
                     force = 600f,
                     hitMask = LayerIndex.CommonMasks.bullet,
                     stopperMask = LayerIndex.world.mask,

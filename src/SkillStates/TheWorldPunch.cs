@@ -19,7 +19,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             // The meter cost shrinks with attack speed, so faster punching drains the same amount
             // per second; the clamp keeps it finite at 0.1 or below.
-            float cost = 4f / Mathf.Max(characterBody.attackSpeed, 0.1f);
+            float cost = DioStaticValues.punchStandCost / Mathf.Max(characterBody.attackSpeed, 0.1f);
             if (isAuthority)
             {
                 punchDirection = GetAimRay().direction;
@@ -49,7 +49,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             if (useStand)
             {
-                damageCoefficient = 2.6f;
+                damageCoefficient = DioStaticValues.punchDamageCoefficient;
                 hitStopDuration = 0f;
                 aimUser = false;
                 pushForce = 300f;
@@ -66,7 +66,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             }
             else
             {
-                damageCoefficient = 1.2f;
+                damageCoefficient = DioStaticValues.dioPunchDamageCoefficient;
                 hitStopDuration = 0.012f;
                 pushForce = 150f;
                 baseDuration = 0.9f;

@@ -33,7 +33,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         protected override void OnCutsceneStart()
         {
             // Paid when the cutscene starts; it is taken from the stand meter.
-            if (standUser) standUser.UseStand(50f);
+            if (standUser) standUser.UseStand(DioStaticValues.timeStopStandCost);
 
             DioAura.Surge(gameObject, Duration + 0.5f);
         }
@@ -47,7 +47,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             TimeStop timeStop = GetComponent<TimeStop>();
             // Lasts 5 s after the cutscene and its end hold finish, plus the cutscene time still
             // left after the stop.
-            if (timeStop) timeStop.Begin(5f + Duration - stopTime + EndHold);
+            if (timeStop) timeStop.Begin(DioStaticValues.timeStopDuration + Duration - stopTime + EndHold);
 
             if (DioFX.timeStopFlash)
                 EffectManager.SpawnEffect(DioFX.timeStopFlash, new EffectData { origin = characterBody.corePosition, scale = 1f }, false);
@@ -63,7 +63,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             if (stopped) return;
             stopped = true;
             TimeStop timeStop = GetComponent<TimeStop>();
-            if (timeStop) timeStop.Begin(5f);
+            if (timeStop) timeStop.Begin(DioStaticValues.timeStopDuration);
         }
 
         protected override void PlayEndAnimation()

@@ -23,7 +23,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         /// <summary>
         /// Distance / dashDuration sets the dash speed: 24 / 0.18 is about 133 units per second.
         /// </summary>
-        protected virtual float Distance => 24f;
+        protected virtual float Distance => DioStaticValues.timeSkipDistance;
         protected virtual bool StopsTime => true;
         protected virtual bool UsesStand => true;
 
@@ -84,7 +84,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
             if (standUser && UsesStand)
             {
-                standUser.UseStand(20f);
+                standUser.UseStand(DioStaticValues.timeSkipStandCost);
                 standUser.BeginAction(dashDirection, 1.5f, 0.3f);
                 standUser.PlayStandAnimation("Punch3", 0.05f);
             }
@@ -98,7 +98,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
-                damage = 4f * damageStat,
+                damage = DioStaticValues.timeSkipDamageCoefficient * damageStat,
                 procCoefficient = 1f,
                 hitEffectPrefab = SharedEffects.punchHitImpactEffect,
                 forceVector = dashDirection * 1500f + Vector3.up * 600f,

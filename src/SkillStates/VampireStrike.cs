@@ -21,7 +21,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             hitboxGroupName = "SwordGroup";
 
             damageType = DamageTypeCombo.GenericPrimary;
-            damageCoefficient = 2.4f;
+            damageCoefficient = DioStaticValues.vampireDamageCoefficient;
             procCoefficient = 1f;
             pushForce = 250f;
 

@@ -15,7 +15,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
     /// </summary>
     public class VaporizationFreezing : DioBloodDrain
     {
-        protected override float StandCost => 15f;
+        protected override float StandCost => DioStaticValues.freezeStandCost;
 
         protected override OverlapAttack LungeAttack()
         {
@@ -24,7 +24,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
-                damage = 2f * damageStat,
+                damage = DioStaticValues.freezeGrabDamageCoefficient * damageStat,
                 procCoefficient = 1f,
                 hitBoxGroup = FindHitBoxGroup("SwordGroup"),
                 isCrit = RollCrit(),
@@ -124,8 +124,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
                 position = at,
-                radius = 9f,
-                baseDamage = 8f * damageStat,
+                radius = DioStaticValues.freezeShatterRadius,
+                baseDamage = DioStaticValues.freezeShatterDamageCoefficient * damageStat,
                 baseForce = 800f,
                 bonusForce = Vector3.up * 600f,
                 procCoefficient = 1f,

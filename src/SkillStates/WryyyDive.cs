@@ -27,7 +27,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             base.OnEnter();
 
             standUser = GetComponent<StandUser>();
-            if (standUser) standUser.UseStand(35f);
+            if (standUser) standUser.UseStand(DioStaticValues.diveStandCost);
 
             // The flag is set only when absent, and addedFallImmunity records that, so OnExit
             // never clears immunity another source granted.
@@ -52,7 +52,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 // Ungrounding first keeps the motor from snapping the body back onto the floor the
                 // same tick the upward velocity is set.
                 characterMotor.Motor.ForceUnground(0.1f);
-                characterMotor.velocity = Vector3.up * 30f + forward.normalized * 5f;
+                characterMotor.velocity = Vector3.up * DioStaticValues.diveLeapSpeed + forward.normalized * 5f;
             }
         }
 
@@ -78,7 +78,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 case Phase.Dive:
                     if (isAuthority)
                     {
-                        if (characterMotor) characterMotor.velocity = diveDirection * 70f;
+                        if (characterMotor) characterMotor.velocity = diveDirection * DioStaticValues.diveSpeed;
 
                         // The 0.05 s wait ignores the grounded flag left from before the dive;
                         // maxDiveTime ends the dive even with no ground hit.
@@ -104,7 +104,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             if (timeStop && !timeStop.Running)
             {
                 // Like BehindYou, an already running time stop is not restarted.
-                timeStop.Begin(3f);
+                timeStop.Begin(DioStaticValues.diveStopDuration);
                 Util.PlaySound(DioSounds.timeStop, gameObject);
             }
 
@@ -198,8 +198,8 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
                 position = origin,
-                radius = 12f,
-                baseDamage = 16f * damageStat,
+                radius = DioStaticValues.diveRadius,
+                baseDamage = DioStaticValues.diveDamageCoefficient * damageStat,
                 baseForce = 1500f,
                 bonusForce = Vector3.up * 1500f,
                 procCoefficient = 1f,
