@@ -72,7 +72,7 @@ namespace JJBAMod.Survivors.Dio {
 
             ParticleSystem sparks = Particles(obj, "Sparks", Spark, Facing.Velocity);
             Burst(sparks, 60);
-            // The extra pair appears to be the speed range, 14 to 30, which scatters 60 sparks at
+            // The extra pair is the speed range, 14 to 30, which scatters 60 sparks at
             // different rates.
             Life(sparks, 0.4f, 0.9f, 0.08f, 0.18f, 14f, 30f);
             Sphere(sparks, 0.4f, 1f);

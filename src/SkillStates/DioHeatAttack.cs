@@ -82,11 +82,11 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         private HurtBox FindTarget()
         {
             StandTracker tracker = StandTracker.Of(gameObject);
-            HurtBox pulled = tracker ? tracker.GetTrackingTarget() : null;
+            HurtBox tracked = tracker ? tracker.GetTrackingTarget() : null;
 
             // A tracked target takes priority over the cone search.
-            if (pulled)
-                return pulled;
+            if (tracked)
+                return tracked;
 
             Ray aimRay = GetAimRay();
 

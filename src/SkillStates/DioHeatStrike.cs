@@ -178,9 +178,9 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         {
             // Expects a target with a health component; callers check TargetAlive first.
             CharacterBody targetBody = target.healthComponent.body;
-            Vector3 agreed = targetBody ? targetBody.corePosition : target.transform.position;
+            Vector3 targetPosition = targetBody ? targetBody.corePosition : target.transform.position;
 
-            Vector3 flat = agreed - characterBody.corePosition;
+            Vector3 flat = targetPosition - characterBody.corePosition;
             flat.y = 0f;
 
             // When standing on top of the target, the current facing gives the direction.
@@ -195,10 +195,10 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             // Pull in when the spot behind is a wall.
             float distance = (targetBody ? targetBody.bestFitRadius : 1f) + behindGap;
 
-            if (Physics.SphereCast(agreed, 0.5f, flat, out RaycastHit blocked, distance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+            if (Physics.SphereCast(targetPosition, 0.5f, flat, out RaycastHit blocked, distance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                 distance = Mathf.Max(0f, blocked.distance - 0.75f);
 
-            Vector3 spot = agreed + flat * distance;
+            Vector3 spot = targetPosition + flat * distance;
 
             // World only, so Dio lands on the ground rather than on a body.
             if (Physics.Raycast(spot + Vector3.up * 2f, Vector3.down, out RaycastHit ground, 12f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))

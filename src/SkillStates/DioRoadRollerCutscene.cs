@@ -62,7 +62,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         /// Starts equal to poundFrom and advances by poundEvery. From 272 up to poundTo (502) that
         /// gives 39 pounds, the last at frame 500.
         /// </summary>
-        float nextPound = 272f;
+        float nextPound = poundFrom;
 
         private const float hitStart = 0f;
         private const float cutStart = 86f;
@@ -83,7 +83,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
         protected override Segment[] Segments => segments;
         protected override StandCinematic.Track Track => track;
-        protected override string TitleToken => "TELTELIX_DIO_GHA_TITLE";
+        protected override string TitleToken => DioSurvivor.DIO_PREFIX + "GHA_TITLE";
         protected override Color TitleColor => new Color(1f, 0.85f, 0.3f);
         protected override Color TintColor => Color.clear;
         protected override float EndHold => 0.4f;
@@ -139,7 +139,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
                 // Only renderers that had offscreen updating off are recorded, so Restore switches
                 // it back off only on those and leaves the others as they were.
-                culledMeshes = ((Component)model).GetComponentsInChildren<SkinnedMeshRenderer>()
+                culledMeshes = model.GetComponentsInChildren<SkinnedMeshRenderer>()
                     .Where(r => !r.updateWhenOffscreen).ToArray();
                 foreach (SkinnedMeshRenderer r in culledMeshes) r.updateWhenOffscreen = true;
             }
