@@ -9,7 +9,7 @@ namespace JJBAMod.Survivors.Dio
             // Every key below is this prefix plus a suffix, so the survivor definition and skill
             // defs must look up the same full key. Changing the prefix renames all of them at
             // once.
-            string p = "TELTELIX_DIO_";
+            string p = DioSurvivor.DIO_PREFIX;
 
             // The <color> tag opens before the first tip and closes after the last, so every tip
             // stays tinted. A tip added after the closing tag would show untinted.

@@ -25,7 +25,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
 
         protected override Segment[] Segments => segments;
         protected override StandCinematic.Track Track => track;
-        protected override string TitleToken => "TELTELIX_DIO_ULTIMATE_TITLE";
+        protected override string TitleToken => DioSurvivor.DIO_PREFIX + "ULTIMATE_TITLE";
         protected override Color TitleColor => DioFX.gold;
         protected override Color TintColor => new Color(1f, 0.8f, 0.2f, 0.12f);
         protected override Vector3 StandOffset => new Vector3(0.6f, 0f, -0.9f);
