@@ -10,7 +10,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
     {
         private bool useStand;
         private Vector3 punchDirection;
-        private RoR2.HurtBoxReference lockedTarget;
+        private HurtBoxReference lockedTarget;
         private StandUser standUser;
 
         public override void OnEnter()
@@ -28,12 +28,12 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 // The stand punches only when a tracked target exists and the meter can pay;
                 // otherwise Dio punches himself.
                 useStand = t;
-                lockedTarget = RoR2.HurtBoxReference.FromHurtBox(t);
+                lockedTarget = HurtBoxReference.FromHurtBox(t);
             }
 
             // Every field below is set before base.OnEnter, which reads them to build the attack.
             hitboxGroupName = "SwordGroup";
-            damageType = RoR2.DamageTypeCombo.GenericPrimary;
+            damageType = DamageTypeCombo.GenericPrimary;
             procCoefficient = 1f;
             bonusForce = Vector3.zero;
             attackStartPercentTime = 0.2f;
