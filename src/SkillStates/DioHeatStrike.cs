@@ -93,7 +93,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
             // A loop so a long frame past several jab times still fires every jab.
             while (arrived && jabIndex < jabTimes.Length && fixedAge >= jabTimes[jabIndex])
             {
-                // The prefix is the barrage - each jab is the next clip in the drill, no volley on top.
+                // The jabs are the barrage - each jab is the next Muda clip, no volley on top.
                 if (standUser)
                     standUser.PlayStandAnimation("Muda" + (1 + jabIndex % 3));
 

@@ -19,7 +19,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
         /// </summary>
         public static float baseDuration = 1.1f;
 
-        // Impacts land on the prefix's own punch peaks.
+        // Impacts land on the punch peaks of the stand's Muda clips.
         private static readonly float[] hitTimes = { 0.15f, 0.40f, 0.75f };
 
         private float duration;
@@ -59,7 +59,7 @@ namespace JJBAMod.Survivors.Dio.SkillStates
                 standUser.PlayStandAnimation("Muda1", 0.05f);
             }
 
-            // The full volley, hitting on the prefix's own punch peaks.
+            // The full volley, hitting on the punch peaks of the Muda clips.
             PlayCrossfade("Gesture, Override", "StandPunch3", "Slash.playbackRate", duration, 0.05f);
 
             Util.PlaySound(DioSounds.muda, gameObject);
